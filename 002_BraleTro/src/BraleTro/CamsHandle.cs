@@ -77,7 +77,7 @@ namespace BraleTro
             {
                 // These three calls stay reachable without a license so a page can query status
                 // and install a key.
-                if (funcId != (int)FunctionName.LicenseCheck && funcId != (int)FunctionName.LicenseInit && funcId != (int)FunctionName.GetLastError)
+                if (funcId != (int)functionId.checkPlugin && funcId != (int)functionId.setLicenseKey && funcId != (int)functionId.getVersion)
                 {                        
                     result = Utils.CreateJsonResult(-1, "You need to check license for domain : " + domain);
                     Utils.LOG("Substitute", "You need to check license for domain : " + domain);
@@ -88,21 +88,21 @@ namespace BraleTro
             // the callback.
             switch (funcId)
             {
-                case (int)FunctionName.Sign:
+                case (int)functionId.signCms:
                     result = Cms.Sign(args);
                     break;
-                case (int)FunctionName.SignXML:
+                case (int)functionId.signXml:
                     result = Xml.Sign(args);
                     break;
-                case (int)FunctionName.LicenseInit:
+                case (int)functionId.setLicenseKey:
                     result = CamsSigner.SetLicenseKey(args);
                     break;
-                case (int)FunctionName.LicenseCheck:
+                case (int)functionId.checkPlugin:
                     // Reaching here without the gate rejecting is itself the answer, so the reply
                     // is the bare string "true", not a JSON result.
                     result = "true";
                     break;
-                case (int)FunctionName.GetLastError:
+                case (int)functionId.getVersion:
                     // A "LASTERROR" app setting, when present, replaces the stored version string
                     // for this and all later calls.
                     if (ConfigurationManager.AppSettings["LASTERROR"] != null)
@@ -112,33 +112,33 @@ namespace BraleTro
                     result = VERSION;
                     break;
 
-                case (int)FunctionName.GetTokenInfo:
+                case (int)functionId.getTokenInfo:
                     result = BraleTro.Token.TokenHanlde.GetTokenInfo(args);
                     break;
-                case (int)FunctionName.GetCertInfo:
+                case (int)functionId.getCertInfo:
                     result = BraleTro.Token.TokenHanlde.GetCertInfo(args);
                     break;
-                // GCertRequest and GenKeyPairs share one handler.
-                case (int)FunctionName.GCertRequest:
-                case (int)FunctionName.GenKeyPairs:
+                // generateCsrWithNewKey and generateKey share one handler.
+                case (int)functionId.generateCsrWithNewKey:
+                case (int)functionId.generateKey:
                     result = BraleTro.Token.TokenHanlde.GenKeyPairs(args);
                     break;
-                case (int)FunctionName.GKeyPairsWithKey:
+                case (int)functionId.generateCsrWithExistKey:
                     result = BraleTro.Token.TokenHanlde.GenCSRWithExistKey(args);
                     break;
-                case (int)FunctionName.ImportCert:
+                case (int)functionId.importCert:
                     result = BraleTro.Token.TokenHanlde.ImportCertificate(args);
                     break;
-                case (int)FunctionName.InitToken:
+                case (int)functionId.initToken:
                     result = BraleTro.Token.TokenHanlde.InitToken(args);
                     break;
-                case (int)FunctionName.UnlockToken:
+                case (int)functionId.unlockToken:
                     result = BraleTro.Token.TokenHanlde.UnlockToken(args);
                     break;
-                case (int)FunctionName.ChangePIN:
+                case (int)functionId.changePIN:
                     result = BraleTro.Token.TokenHanlde.ChangePIN(args);
                     break;
-                case (int)FunctionName.CheckLogin:
+                case (int)functionId.checkLoginToken:
                     result = BraleTro.Token.TokenHanlde.CheckLogin(args);
                     break;
             }

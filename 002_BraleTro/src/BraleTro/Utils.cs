@@ -38,7 +38,7 @@ namespace BraleTro
         /// Builds the response JSON with null fields omitted; e.g. code 1, desc "ok" gives
         /// {"code":1,"desc":"ok"}.
         /// </summary>
-        public static string CreateJsonResult(int code, string desc, string data = null, string type = null, string serial = null)
+        public static string CreateJsonResult(int code, string desc = null, string data = null, string type = null, string serial = null)
         {
             var result = new Response(code, desc, data, type, serial);
             try

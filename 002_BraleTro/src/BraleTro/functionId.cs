@@ -1,10 +1,7 @@
-using itextvnpt = iTextSharp.text.pdf;
 using System.Security.Cryptography.X509Certificates;
-using iTextSharp.text.pdf;
 using BraleTro.Interface;
 using BraleTro.Signature;
 using Net.Pkcs11Interop.PDF;
-using iTextSharp.text;
 using System.Security.Cryptography;
 
 namespace BraleTro

@@ -1,8 +1,6 @@
 using Net.Pkcs11Interop.HighLevelAPI;
 using Net.Pkcs11Interop.HighLevelAPI.MechanismParams;
 using Net.Pkcs11Interop.PDF;
-using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.security;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
