@@ -159,7 +159,7 @@ namespace BraleTro.Tests
         public void ImportCertPutsTheCertificateOnTheToken()
         {
             var cert = _hsm.IssueCertificate("CN=Token User");
-            var other = _hsm.IssueCertificate("CN=Elsewhere", SoftHsm.Csr(Call(9, "2048", SoftHsm.Library, _hsm.Serial("keys"))).GetPublicKey());
+            var other = _hsm.IssueCertificate("CN=Elsewhere", new X509CertificateParser().ReadCertificate(cert.RawData).GetPublicKey());
             Assert.Equal("{\"code\":1}&cb", Call(10, SoftHsm.Library, _hsm.Serial("keys"), Convert.ToBase64String(cert.RawData), "1"));
             Assert.NotNull(new TokenHanlde().GetPkcs11Rsa(SoftHsm.Library, SoftHsm.UserPin, cert));
             // With no match it goes on to SoftHSM2's spare token, which is never initialised, and passes on its error.
