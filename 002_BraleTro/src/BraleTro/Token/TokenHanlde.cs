@@ -169,8 +169,8 @@ namespace BraleTro.Token
             foreach (var cert in lstCert)
             {
                 var serial = cert.GetSerialNumberString();
-                var issuer = cert.GetNameInfo(X509NameType.SimpleName, false);
-                var subject = cert.GetNameInfo(X509NameType.SimpleName, true);
+                var issuer = cert.GetNameInfo(X509NameType.SimpleName, true);
+                var subject = cert.GetNameInfo(X509NameType.SimpleName, false);
                 var expireDate = cert.NotAfter.ToShortDateString().Replace("-", "/");
                 var startDate = cert.NotBefore.ToShortDateString().Replace("-", "/");
                 var rawCert = Convert.ToBase64String(cert.GetRawCertData());
