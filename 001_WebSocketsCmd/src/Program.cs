@@ -49,7 +49,7 @@ namespace WebSocketsCmd
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
-            this.TraceEvent(eventCache, source, eventType, id, message, new object[0]);
+            this.TraceEvent(eventCache, source, eventType, id, "{0}", message);
         }
 
         public override void WriteLine(string message)

@@ -42,6 +42,23 @@ namespace BraleTro.Tests
             }
         }
 
+        [Fact]
+        public void TraceMessageWithBracesIsWrittenAsIs()
+        {
+            var console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                new WebSocketsCmd.CustomConsoleTraceListener().TraceEvent(null, "Main", TraceEventType.Information, 0, "{\"FUNC_ID\":4}");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains(" - {\"FUNC_ID\":4}", output.ToString());
+        }
+
         /// <summary>
         /// Opens a WebSocket over TLS on port 3883, waiting up to 20 s for the program to listen.
         /// </summary>
