@@ -77,6 +77,7 @@ namespace BraleTro.Tests
             cms.CheckSignature(true);
             Assert.Equal(data, cms.ContentInfo.Content);
             Assert.Equal(_cert.Thumbprint, cms.SignerInfos[0].Certificate.Thumbprint);
+            Assert.Equal("2.16.840.1.101.3.4.2.1", cms.SignerInfos[0].DigestAlgorithm.Value);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
@@ -22,7 +23,7 @@ namespace BraleTro.Signature
             try
             {
                 var signedCms = new SignedCms(new ContentInfo(data), false);
-                signedCms.ComputeSignature(new CmsSigner(cert));
+                signedCms.ComputeSignature(new CmsSigner(cert) { DigestAlgorithm = new Oid("2.16.840.1.101.3.4.2.1") });
                 return Utils.CreateJsonResult((int)SIGN_RESULT.sigSuccess, null, Convert.ToBase64String(signedCms.Encode()));
             }
             catch (Exception e)

@@ -28,7 +28,7 @@ namespace BraleTro.Token
             {
                 if (File.Exists(PathName))
                 {
-                    Process process = new Process()
+                    using (Process process = new Process()
                     {
                         StartInfo = new ProcessStartInfo
                         {
@@ -39,10 +39,12 @@ namespace BraleTro.Token
                             RedirectStandardError = false,
                             CreateNoWindow = true
                         }
-                    };
-
-                    process.Start();
-                    strResult = process.StandardOutput.ReadToEnd();
+                    })
+                    {
+                        process.Start();
+                        strResult = process.StandardOutput.ReadToEnd();
+                        process.WaitForExit();
+                    }
                 }
                 else
                 {
@@ -152,8 +154,15 @@ namespace BraleTro.Token
 
             #endregion
 
-            var strCertList = GetCertInfo(dllName, tokenSerial);
-            return Utils.CreateJsonResult(1, null, strCertList);
+            try
+            {
+                var strCertList = GetCertInfo(dllName, tokenSerial);
+                return Utils.CreateJsonResult(1, null, strCertList);
+            }
+            catch (Exception e)
+            {
+                return Utils.CreateJsonResult(-1, e.Message);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -224,6 +233,7 @@ namespace BraleTro.Token
             catch (Exception e)
             {
                 Utils.LOG(MethodBase.GetCurrentMethod().Name, e.Message);
+                throw;
             }
             return result;
         }
@@ -608,7 +618,7 @@ namespace BraleTro.Token
                                     if (signCert != null && signCert.GetSerialNumberString().ToLower().Equals(cert.GetSerialNumberString().ToLower()))
                                     {
                                         byte[] certRaw = session.GetAttributeValue(objCert, new List<CKA>() { CKA.CKA_ID })[0].GetValueAsByteArray();
-                                        Pkcs11RsaSignature externalSignature = new Pkcs11RsaSignature(PKCS11_DLL_PATH, tokenInfo.SerialNumber, null, UTF8Encoding.UTF8.GetBytes(userPin), null, certRaw, Net.Pkcs11Interop.PDF.HashAlgorithm.SHA1);
+                                        Pkcs11RsaSignature externalSignature = new Pkcs11RsaSignature(PKCS11_DLL_PATH, tokenInfo.SerialNumber, null, UTF8Encoding.UTF8.GetBytes(userPin), null, certRaw, Net.Pkcs11Interop.PDF.HashAlgorithm.SHA256);
                                         session.CloseSession();
                                         return externalSignature;
                                     }
