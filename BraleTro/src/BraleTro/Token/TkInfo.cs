@@ -5,22 +5,19 @@ namespace BraleTro.Token
     /// </summary>
     public class TkInfo
     {
-        private string _ds;
+        private string _driver;
         private string _label;
-        private string _manu;
+        private string _manufacturer;
         private string _serial;
-        /// <summary>
-        /// Backed by the field named _ds.
-        /// </summary>
         public string Driver
         {
             get
             {
-                return this._ds;
+                return this._driver;
             }
             set
             {
-                this._ds = value;
+                this._driver = value;
             }
         }
         public string Label
@@ -39,11 +36,11 @@ namespace BraleTro.Token
         {
             get
             {
-                return this._manu;
+                return this._manufacturer;
             }
             set
             {
-                this._manu = value;
+                this._manufacturer = value;
             }
         }
 
