@@ -617,8 +617,8 @@ namespace BraleTro.Token
                                     X509Certificate2 signCert = new X509Certificate2(attributes[0].GetValueAsByteArray());
                                     if (signCert != null && signCert.GetSerialNumberString().ToLower().Equals(cert.GetSerialNumberString().ToLower()))
                                     {
-                                        byte[] certRaw = session.GetAttributeValue(objCert, new List<CKA>() { CKA.CKA_ID })[0].GetValueAsByteArray();
-                                        Pkcs11RsaSignature externalSignature = new Pkcs11RsaSignature(PKCS11_DLL_PATH, tokenInfo.SerialNumber, null, UTF8Encoding.UTF8.GetBytes(userPin), null, certRaw, Net.Pkcs11Interop.PDF.HashAlgorithm.SHA256);
+                                        byte[] ckaId = session.GetAttributeValue(objCert, new List<CKA>() { CKA.CKA_ID })[0].GetValueAsByteArray();
+                                        Pkcs11RsaSignature externalSignature = new Pkcs11RsaSignature(PKCS11_DLL_PATH, tokenInfo.SerialNumber, null, UTF8Encoding.UTF8.GetBytes(userPin), null, ckaId, Net.Pkcs11Interop.PDF.HashAlgorithm.SHA256);
                                         session.CloseSession();
                                         return externalSignature;
                                     }
