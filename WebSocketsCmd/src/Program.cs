@@ -80,7 +80,7 @@ namespace WebSocketsCmd
 
         private static bool CheckProcessRunning()
         {
-            var processes = Process.GetProcessesByName("NORVOVAN-CAMS Plugin");
+            var processes = Process.GetProcessesByName(BRANCH_NAME);
             if(processes.Length > 1) return true;
             else return false;
         }
@@ -487,12 +487,12 @@ namespace WebSocketsCmd
                         try
                         {
                             notifyIcon = new NotifyIcon();
-                            notifyIcon.BalloonTipTitle = "NORVOVAN-CA Plugin";
+                            notifyIcon.BalloonTipTitle = APP_NAME;
                             if (ConfigurationManager.AppSettings["version"] != null)
                             {
                                 VERSION = ConfigurationManager.AppSettings["version"];
                             }
-                            notifyIcon.BalloonTipText = @"NORVOVAN-CA Plugin" + VERSION + " Running...";
+                            notifyIcon.BalloonTipText = APP_NAME + VERSION + " Running...";
                             notifyIcon.Icon = new System.Drawing.Icon(AppDomain.CurrentDomain.BaseDirectory + "icon.ico");
                             notifyIcon.Visible = true;
                             notifyIcon.ShowBalloonTip(300);
@@ -500,8 +500,7 @@ namespace WebSocketsCmd
                             new Thread(() =>
                             {
                                 Thread.CurrentThread.IsBackground = true;
-                                int n = 3000;
-                                Thread.Sleep(n);
+                                Thread.Sleep(3000);
                                 notifyIcon.Visible = false;
                             }).Start();
                         }

@@ -63,7 +63,7 @@ namespace BraleTro.Token
             get
             {
                 string path = "LibTokenHandle.exe";
-                return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), path).ToString();
+                return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), path);
             }
         }
 
@@ -536,7 +536,6 @@ namespace BraleTro.Token
             }
 
 
-            List<X509Certificate2> result = new List<X509Certificate2>();
             try
             {
                 using (Pkcs11 pkcs11 = new Pkcs11(GetSystemDriverPath(dllName), AppType.SingleThreaded))
@@ -668,7 +667,6 @@ namespace BraleTro.Token
             }
 
 
-            List<X509Certificate2> result = new List<X509Certificate2>();
             try
             {
                 using (Pkcs11 pkcs11 = new Pkcs11(GetSystemDriverPath(dllName), AppType.SingleThreaded))
