@@ -48,7 +48,7 @@ namespace BraleTro.Tests
         }
 
         [Fact]
-        public void TokenJobsCheckTheirParametersFirst()
+        public void TokenCallsCheckTheirParametersFirst()
         {
             OpenGate();
             Assert.Equal("{\"code\":0,\"desc\":\"Param not found!\"}&cb", Call(6, "", "serial"));
